@@ -1,0 +1,7 @@
+namespace Privenex.Advanced.Ratificacion.Entidades
+{
+    public class ResponseAutoLoginKitMariaRegistro
+    {
+        public ParsedResponse<string> ParsedResponse { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Privenex.Advanced.Ratificacion.Entidades
+{
+    public class ResponseObjectAFIP
+    {
+        public string Message { get; set; }
+    }
+}

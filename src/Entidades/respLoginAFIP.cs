@@ -1,0 +1,7 @@
+namespace Privenex.Advanced.Ratificacion.Entidades
+{
+    public class respLoginAFIP
+    {
+        public ParsedResponseAFIP ParsedResponse { get; set; }
+    }
+}
