@@ -17,6 +17,9 @@ namespace Privenex.Advanced.Ratificacion.Services
         /// </summary>
         string SERVER_HTTP = "http://192.168.2.91:8084";
 
+        string ADUANA_API_URL = Environment.GetEnvironmentVariable("ADUANA_API_URL") ?? "https://api.aduana-web.example";
+        string ADUANA_APIADV_URL = Environment.GetEnvironmentVariable("ADUANA_APIADV_URL") ?? "https://apiadv.aduana-web.example";
+
 
         public string GetServicioNombre(ServicioAutoLogin servicio)
         {
@@ -56,7 +59,7 @@ namespace Privenex.Advanced.Ratificacion.Services
             }, Newtonsoft.Json.Formatting.Indented);
 
 
-            var url = $"https://api.aduana-web.example/mongo/api/Account/Login";
+            var url = $"{ADUANA_API_URL}/mongo/api/Account/Login";
 
             // Only the URL is logged, never the body, which contains the password.
             Logger.Info(url);
@@ -139,7 +142,7 @@ namespace Privenex.Advanced.Ratificacion.Services
                 Cuit = cuit
             }, Newtonsoft.Json.Formatting.Indented);
 
-            var url = $"https://apiadv.aduana-web.example/Ratificacion/GetSessionInfo";
+            var url = $"{ADUANA_APIADV_URL}/Ratificacion/GetSessionInfo";
 
             //pasamos a Bytes
             string Post_Data = JsonParsado;
@@ -213,7 +216,7 @@ namespace Privenex.Advanced.Ratificacion.Services
                 Cuit = cuit
             }, Newtonsoft.Json.Formatting.Indented);
 
-            var url = $"https://apiadv.aduana-web.example/Ratificacion/GetSessionInfo";
+            var url = $"{ADUANA_APIADV_URL}/Ratificacion/GetSessionInfo";
 
             //pasamos a Bytes
             string Post_Data = JsonParsado;
@@ -321,7 +324,7 @@ namespace Privenex.Advanced.Ratificacion.Services
             }, Newtonsoft.Json.Formatting.Indented);
 
 
-            var url = $"https://apiadv.aduana-web.example/ConsultaConstacia/getDatos";
+            var url = $"{ADUANA_APIADV_URL}/ConsultaConstacia/getDatos";
 
 
             //pasamos a Bytes
@@ -372,7 +375,7 @@ namespace Privenex.Advanced.Ratificacion.Services
             }, Newtonsoft.Json.Formatting.Indented);
 
 
-            var url = $"https://apiadv.aduana-web.example/Ratificacion/GetApp";
+            var url = $"{ADUANA_APIADV_URL}/Ratificacion/GetApp";
 
 
             //pasamos a Bytes
@@ -421,7 +424,7 @@ namespace Privenex.Advanced.Ratificacion.Services
             }, Newtonsoft.Json.Formatting.Indented);
 
 
-            var url = $"https://apiadv.aduana-web.example/Ratificacion/Login";
+            var url = $"{ADUANA_APIADV_URL}/Ratificacion/Login";
 
 
             //pasamos a Bytes
@@ -482,7 +485,7 @@ namespace Privenex.Advanced.Ratificacion.Services
             }, Newtonsoft.Json.Formatting.Indented);
 
 
-            var url = $"https://apiadv.aduana-web.example/Ratificacion/RemoveSessionByCuit";
+            var url = $"{ADUANA_APIADV_URL}/Ratificacion/RemoveSessionByCuit";
 
             //pasamos a Bytes
             string Post_Data = JsonLoginBody;
@@ -539,7 +542,7 @@ namespace Privenex.Advanced.Ratificacion.Services
             }, Newtonsoft.Json.Formatting.Indented);
 
 
-            var url = $"https://apiadv.aduana-web.example/Ratificacion/Login";
+            var url = $"{ADUANA_APIADV_URL}/Ratificacion/Login";
 
 
             //pasamos a Bytes
@@ -594,7 +597,7 @@ namespace Privenex.Advanced.Ratificacion.Services
 
             #endregion
 
-            var url = $"https://apiadv.aduana-web.example/Ratificacion/CanRatificarDespacho";
+            var url = $"{ADUANA_APIADV_URL}/Ratificacion/CanRatificarDespacho";
 
 
             //pasamos a Bytes
@@ -680,7 +683,7 @@ namespace Privenex.Advanced.Ratificacion.Services
                 // The full request body is written to the console.
                 System.Console.WriteLine(JsonLoginBody);
 
-                var url = $"https://apiadv.aduana-web.example/KitMaria/AutoLoginKitMariaRegistro";
+                var url = $"{ADUANA_APIADV_URL}/KitMaria/AutoLoginKitMariaRegistro";
 
 
                 //pasamos a Bytes
@@ -773,7 +776,7 @@ namespace Privenex.Advanced.Ratificacion.Services
             }, Newtonsoft.Json.Formatting.Indented);
 
 
-            var url = $"https://apiadv.aduana-web.example/KitMaria/AutoLoginKitMariaRegistro";
+            var url = $"{ADUANA_APIADV_URL}/KitMaria/AutoLoginKitMariaRegistro";
 
 
             //pasamos a Bytes
@@ -830,7 +833,7 @@ namespace Privenex.Advanced.Ratificacion.Services
             }, Newtonsoft.Json.Formatting.Indented);
 
 
-            var url = $"https://apiadv.aduana-web.example/KitMaria/AutoLoginKitDelegado";
+            var url = $"{ADUANA_APIADV_URL}/KitMaria/AutoLoginKitDelegado";
 
 
             //pasamos a Bytes
@@ -887,7 +890,7 @@ namespace Privenex.Advanced.Ratificacion.Services
             // The request body is logged at Info level.
             Logger.Info(JsonLoginBody);
 
-var url = $"https://apiadv.aduana-web.example/KitMaria/AutoLoginGetOperadoresComboKit";
+var url = $"{ADUANA_APIADV_URL}/KitMaria/AutoLoginGetOperadoresComboKit";
 
 
             //pasamos a Bytes
@@ -953,7 +956,7 @@ var url = $"https://apiadv.aduana-web.example/KitMaria/AutoLoginGetOperadoresCom
 
             #endregion
 
-            var url = $"https://apiadv.aduana-web.example/Ratificacion/TryRatificarDespacho";
+            var url = $"{ADUANA_APIADV_URL}/Ratificacion/TryRatificarDespacho";
 
 
             //pasamos a Bytes
@@ -993,7 +996,7 @@ var url = $"https://apiadv.aduana-web.example/KitMaria/AutoLoginGetOperadoresCom
         public List<Aduana> GetAduanas()
         {
             // This is an unauthenticated GET with no token, unlike the broker lists.
-            var url = $"https://api.aduana-web.example/mongo/api/DatosGenericos/Aduana";
+            var url = $"{ADUANA_API_URL}/mongo/api/DatosGenericos/Aduana";
 
             try
             {
@@ -1033,7 +1036,7 @@ var url = $"https://apiadv.aduana-web.example/KitMaria/AutoLoginGetOperadoresCom
             }, Newtonsoft.Json.Formatting.Indented);
 
 
-            var url = $"https://api.aduana-web.example/mongo/api/Account/Login";
+            var url = $"{ADUANA_API_URL}/mongo/api/Account/Login";
 
 
 
@@ -1095,7 +1098,7 @@ var url = $"https://apiadv.aduana-web.example/KitMaria/AutoLoginGetOperadoresCom
 
         public List<Despachante> GetDespachantes(string token)
         {
-            var url = $"https://api.aduana-web.example/mongo/api/DespachanteImportador/GetDespachantes";
+            var url = $"{ADUANA_API_URL}/mongo/api/DespachanteImportador/GetDespachantes";
 
 
 
@@ -1129,7 +1132,7 @@ var url = $"https://apiadv.aduana-web.example/KitMaria/AutoLoginGetOperadoresCom
         {
             // Only the first page (Desde=1 to Hasta=50) with an empty search is ever requested;
             // brokers beyond the fiftieth are not returned.
-            var url = $"https://api.aduana-web.example/mongo/api/DespachanteImportador/GetDespachantesPaginado?Busqueda=&Desde=1&Hasta=50";
+            var url = $"{ADUANA_API_URL}/mongo/api/DespachanteImportador/GetDespachantesPaginado?Busqueda=&Desde=1&Hasta=50";
 
 
 

@@ -5,10 +5,12 @@ namespace Privenex.Advanced.Ratificacion.Services
 {
     public class ApiServiceKitRegistro
     {
+        string KIT_REGISTRO_URL = Environment.GetEnvironmentVariable("KIT_REGISTRO_URL") ?? "http://192.168.2.91:4000";
+
         public KitRegistroOperadores GetJsonOperadoresComboKit(string CuitLogin , string UserId )
         {
             // Uri.EscapeDataString throws on null, so a null login is sent as an empty value.
-            string url = "http://192.168.2.91:4000/Login/GetOperadoresComboKit?CuitLogin=" + Uri.EscapeDataString(CuitLogin ?? string.Empty) + "&CuitDespa=&UserId=2222&w10=true";
+            string url = KIT_REGISTRO_URL + "/Login/GetOperadoresComboKit?CuitLogin=" + Uri.EscapeDataString(CuitLogin ?? string.Empty) + "&CuitDespa=&UserId=2222&w10=true";
             try
             {
                 string json = null;
@@ -32,7 +34,7 @@ namespace Privenex.Advanced.Ratificacion.Services
         public KitResgisto GetJsonSignToken(string CuitLogin , string CuitDespa , string UserId)
         {
             // Every argument is escaped, and a null becomes an empty query value.
-            string url = "http://192.168.2.91:4000/Login/KitMariaRegistro?CuitLogin=" + Uri.EscapeDataString(CuitLogin ?? string.Empty) + "&CuitDespa=" + Uri.EscapeDataString(CuitDespa ?? string.Empty) + "&UserId=" + Uri.EscapeDataString(UserId ?? string.Empty) + "&w10=true";
+            string url = KIT_REGISTRO_URL + "/Login/KitMariaRegistro?CuitLogin=" + Uri.EscapeDataString(CuitLogin ?? string.Empty) + "&CuitDespa=" + Uri.EscapeDataString(CuitDespa ?? string.Empty) + "&UserId=" + Uri.EscapeDataString(UserId ?? string.Empty) + "&w10=true";
             try
             {
                 string json = null;
