@@ -100,10 +100,8 @@ namespace Privenex.Advanced.Ratificacion.Services
                 // refused connection), so the cast and StatusCode access throw
                 // NullReferenceException and the WebException is lost.
                 var code = (int)(e.Response as HttpWebResponse).StatusCode;
-                // The range excludes 400 itself, so a 400 response, like any code below 400, falls
-                // through both branches and the method returns the empty Auth_Token instead of an
-                // error.
-                if (code > 400 && code < 500)
+                // A 4xx response, 400 included, is returned as an error.
+                if (code >= 400 && code < 500)
                 {
                     var errorPostResponse = JsonConvert.DeserializeObject<errorPost>(new StreamReader(e.Response.GetResponseStream()).ReadToEnd(), settings);
                     // The error message is returned inside the token string with an "ERROR: "
@@ -664,8 +662,8 @@ namespace Privenex.Advanced.Ratificacion.Services
         }
 
         /// <summary>
-        /// This overload sends rol as an int. The RolAutoLogin overload below leaves Rol unset, so
-        /// the serializer sends that field's default value.
+        /// This overload sends rol as an int. The RolAutoLogin overload below sends the role's
+        /// number.
         /// </summary>
         public string AutoLoginKitMariaRegistro(string accessToken, string CuitLogin, string CuitDespa, ServicioAutoLogin servicio, int rol)
         {
@@ -720,9 +718,7 @@ namespace Privenex.Advanced.Ratificacion.Services
                 }
                 else
                 {
-                    // The message names AutoLoginGetOperadoresComboKit even though this is the
-                    // registry auto-login.
-                    throw new Exception("Error en AutoLoginGetOperadoresComboKit \n\n" + respuesta.ParsedResponse.ApiMessage);
+                    throw new Exception("Error en AutoLoginKitMariaRegistro \n\n" + respuesta.ParsedResponse.ApiMessage);
                 }
 
             }
@@ -762,8 +758,8 @@ namespace Privenex.Advanced.Ratificacion.Services
             }
         }
         /// <summary>
-        /// This overload does not use rol, and, unlike the int overload, WebExceptions pass through
-        /// untranslated.
+        /// This overload sends rol as its number, and, unlike the int overload, WebExceptions pass
+        /// through untranslated.
         /// </summary>
         public string AutoLoginKitMariaRegistro(string accessToken, string CuitLogin, string CuitDespa, ServicioAutoLogin servicio, RolAutoLogin rol)
         {
@@ -772,7 +768,8 @@ namespace Privenex.Advanced.Ratificacion.Services
                 CuitLogin = CuitLogin,
                 CuitDespa = CuitDespa,
                 UserId = "AutoLogin",
-                Servicio = servicio
+                Servicio = servicio,
+                Rol = (int)rol
             }, Newtonsoft.Json.Formatting.Indented);
 
 
@@ -1070,9 +1067,9 @@ var url = $"{ADUANA_APIADV_URL}/KitMaria/AutoLoginGetOperadoresComboKit";
                 // As in the first login, a WebException without a response makes this cast throw
                 // NullReferenceException.
                 var code = (int)(e.Response as HttpWebResponse).StatusCode;
-                // Unlike ObtenerTokenApiZaltano, 400 is included here and the error is thrown
-                // rather than returned, so the Auth_Token assignment below has no effect on what
-                // the caller sees.
+                // As in ObtenerTokenApiZaltano, 400 is included; here the error is thrown rather
+                // than returned, so the Auth_Token assignment below has no effect on what the
+                // caller sees.
                 if (code >= 400 && code < 500)
                 {
                     var errorPostResponse = new StreamReader(e.Response.GetResponseStream()).ReadToEnd();

@@ -63,6 +63,7 @@ namespace Privenex.Advanced.Ratificacion.Tests
             var token = Token();
             Assert.Matches("^[0-9a-f]{32}$", token);
             Assert.Equal("ERROR: Usuario o clave incorrectos", api.ObtenerTokenApiZaltano("operador", "otra"));
+            Assert.StartsWith("ERROR: ", api.ObtenerTokenApiZaltano("", "clave123"));
 
             Assert.Matches("^[0-9a-f]{32}:operador$", api.ObtenerTokenApiZaltano2("operador", "clave123"));
             var vacio = Assert.Throws<Exception>(() => api.ObtenerTokenApiZaltano2("", "clave123"));
@@ -163,9 +164,10 @@ namespace Privenex.Advanced.Ratificacion.Tests
             var token = Token();
             Assert.Matches("^[0-9a-f]{32}$", api.AutoLoginKitMariaRegistro(token, Cuit, DespaSimple, ServicioAutoLogin.KIT_MARIA_REG_W10, 1));
             var noOperador = Assert.Throws<Exception>(() => api.AutoLoginKitMariaRegistro(token, Cuit, Desconocido, ServicioAutoLogin.KIT_MARIA_REG_W10, 1));
-            Assert.EndsWith(Desconocido + " no es operador de " + Cuit, noOperador.Message);
+            Assert.Equal("Error en AutoLoginKitMariaRegistro \n\n" + Desconocido + " no es operador de " + Cuit, noOperador.Message);
+            Assert.Matches("^[0-9a-f]{32}$", api.AutoLoginKitMariaRegistro(token, Cuit, DespaSimple, ServicioAutoLogin.KIT_MARIA_REG_W10, RolAutoLogin.DESPACHANTE));
             var sinRol = Assert.Throws<Exception>(() => api.AutoLoginKitMariaRegistro(token, Cuit, DespaSimple, ServicioAutoLogin.KIT_MARIA_REG_W10, RolAutoLogin.IMPORTADOR_EXPORTADOR));
-            Assert.StartsWith("Error en AutoLoginKitMariaRegistro \n\nLa cuenta no tiene el rol", sinRol.Message);
+            Assert.Equal("Error en AutoLoginKitMariaRegistro \n\nLa cuenta no tiene el rol 2", sinRol.Message);
 
             var delegado = api.AutoLoginKitDelegado(token, Cuit);
             Assert.Equal(Cuit, delegado["cuit"]);
