@@ -96,19 +96,21 @@ namespace Privenex.Advanced.Ratificacion.Services
                 Logger.Error("Error ObtenerTokenApiZaltano");
                 Logger.Error(e.Message);
 
-                // e.Response is null when no HTTP response came back (DNS failure, timeout,
-                // refused connection), so the cast and StatusCode access throw
-                // NullReferenceException and the WebException is lost.
+                // With no HTTP response (DNS failure, timeout, refused connection) the
+                // WebException itself goes to the caller.
+                if (e.Response == null)
+                    throw;
                 var code = (int)(e.Response as HttpWebResponse).StatusCode;
                 // A 4xx response, 400 included, is returned as an error.
                 if (code >= 400 && code < 500)
                 {
                     var errorPostResponse = JsonConvert.DeserializeObject<errorPost>(new StreamReader(e.Response.GetResponseStream()).ReadToEnd(), settings);
+                    e.Response.Dispose();
                     // The error message is returned inside the token string with an "ERROR: "
                     // prefix, so callers must check for that prefix before using the value as a
                     // bearer token.
                     Auth_Token = "ERROR: " + errorPostResponse.Message;
-                }else if (code >= 500)
+                }else
                 {
                     var errorPostResponse = new StreamReader(e.Response.GetResponseStream()).ReadToEnd();
                     Logger.Error("body");
@@ -1064,8 +1066,9 @@ var url = $"{ADUANA_APIADV_URL}/KitMaria/AutoLoginGetOperadoresComboKit";
             }
             catch (WebException e)
             {
-                // As in the first login, a WebException without a response makes this cast throw
-                // NullReferenceException.
+                // As in the first login, a WebException without a response goes to the caller.
+                if (e.Response == null)
+                    throw;
                 var code = (int)(e.Response as HttpWebResponse).StatusCode;
                 // As in ObtenerTokenApiZaltano, 400 is included; here the error is thrown rather
                 // than returned, so the Auth_Token assignment below has no effect on what the
@@ -1073,6 +1076,7 @@ var url = $"{ADUANA_APIADV_URL}/KitMaria/AutoLoginGetOperadoresComboKit";
                 if (code >= 400 && code < 500)
                 {
                     var errorPostResponse = new StreamReader(e.Response.GetResponseStream()).ReadToEnd();
+                    e.Response.Dispose();
                     var errorPost = JsonConvert.DeserializeObject<errorPost>(errorPostResponse, settings);
                     Auth_Token = "ERROR: " + errorPost.Message;
 
@@ -1080,7 +1084,7 @@ var url = $"{ADUANA_APIADV_URL}/KitMaria/AutoLoginGetOperadoresComboKit";
                     // inner message text becomes the exception message.
                     throw new Exception(errorPostResponse.Replace("{\"\":[\"", "").Replace("\"]}", ""));
                 }  
-                else if (code >= 500)
+                else
                     throw e;
             }
             finally

@@ -9,8 +9,8 @@ namespace Privenex.Advanced.Ratificacion.Services
 
         public KitRegistroOperadores GetJsonOperadoresComboKit(string CuitLogin , string UserId )
         {
-            // Uri.EscapeDataString throws on null, so a null login is sent as an empty value.
-            string url = KIT_REGISTRO_URL + "/Login/GetOperadoresComboKit?CuitLogin=" + Uri.EscapeDataString(CuitLogin ?? string.Empty) + "&CuitDespa=&UserId=2222&w10=true";
+            // Uri.EscapeDataString throws on null, so a null argument is sent as an empty value.
+            string url = KIT_REGISTRO_URL + "/Login/GetOperadoresComboKit?CuitLogin=" + Uri.EscapeDataString(CuitLogin ?? string.Empty) + "&CuitDespa=&UserId=" + Uri.EscapeDataString(UserId ?? string.Empty) + "&w10=true";
             try
             {
                 string json = null;

@@ -68,6 +68,11 @@ namespace Privenex.Advanced.Ratificacion.Tests
             Assert.Matches("^[0-9a-f]{32}:operador$", api.ObtenerTokenApiZaltano2("operador", "clave123"));
             var vacio = Assert.Throws<Exception>(() => api.ObtenerTokenApiZaltano2("", "clave123"));
             Assert.Equal("The UserName and Password fields are required.", vacio.Message);
+
+            // With no server to answer, both logins hand on the network error.
+            stub.Stop();
+            Assert.Throws<WebException>(() => api.ObtenerTokenApiZaltano("operador", "clave123"));
+            Assert.Throws<WebException>(() => api.ObtenerTokenApiZaltano2("operador", "clave123"));
         }
 
         [Fact]
