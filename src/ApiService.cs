@@ -983,9 +983,9 @@ var url = $"{ADUANA_APIADV_URL}/KitMaria/AutoLoginGetOperadoresComboKit";
 
             var respuesta = JsonConvert.DeserializeObject<Entidades.respRatificacion>(RespuestaFromApi,settings);
 
-            // ScrapResult is cast to int and only 0 counts as success; any other value is reported
-            // with "ERR - " and its name or number.
-            if ((int)respuesta.ScrapResult == 0)
+            // Only ScrapResult.OK counts as success; any other value is reported with "ERR - " and
+            // its name or number.
+            if (respuesta.ScrapResult == ScrapResult.OK)
                 return "OK - " + respuesta.ResultMessage;
 
             return "ERR - " + respuesta.ResultMessage + "\n\n\n scrap: " + respuesta.ScrapResult;
