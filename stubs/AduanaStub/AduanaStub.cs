@@ -43,7 +43,9 @@ namespace Stubs
                     HttpListenerContext ctx;
                     try { ctx = listener.GetContext(); }
                     catch (Exception) { return; }
-                    Responder(ctx);
+                    // A client that goes away before its answer is written costs only that answer.
+                    try { Responder(ctx); }
+                    catch (Exception) { }
                 }
             }) { IsBackground = true }.Start();
         }
