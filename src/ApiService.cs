@@ -67,10 +67,9 @@ namespace Privenex.Advanced.Ratificacion.Services
             //variable a devolver
             string Auth_Token = "";
             //pasamos a Bytes
-            string Post_Data = JsonLoginBody;
             string contentType = "application/json";
             string method = "POST";
-            byte[] postArray = Encoding.UTF8.GetBytes(Post_Data);
+            byte[] postArray = Encoding.UTF8.GetBytes(JsonLoginBody);
 
             var settings = new JsonSerializerSettings
             {
@@ -145,11 +144,10 @@ namespace Privenex.Advanced.Ratificacion.Services
             var url = $"{ADUANA_APIADV_URL}/Ratificacion/GetSessionInfo";
 
             //pasamos a Bytes
-            string Post_Data = JsonParsado;
             string contentType = "application/json";
             string method = "POST";
 
-            byte[] postArray = Encoding.UTF8.GetBytes(Post_Data);
+            byte[] postArray = Encoding.UTF8.GetBytes(JsonParsado);
 
             byte[] responseArray;
             try
@@ -219,11 +217,10 @@ namespace Privenex.Advanced.Ratificacion.Services
             var url = $"{ADUANA_APIADV_URL}/Ratificacion/GetSessionInfo";
 
             //pasamos a Bytes
-            string Post_Data = JsonParsado;
             string contentType = "application/json";
             string method = "POST";
 
-            byte[] postArray = Encoding.UTF8.GetBytes(Post_Data);
+            byte[] postArray = Encoding.UTF8.GetBytes(JsonParsado);
 
             byte[] responseArray;
             try
@@ -328,10 +325,9 @@ namespace Privenex.Advanced.Ratificacion.Services
 
 
             //pasamos a Bytes
-            string Post_Data = JsonLoginBody;
             string contentType = "application/json";
             string method = "POST";
-            byte[] postArray = Encoding.UTF8.GetBytes(Post_Data);
+            byte[] postArray = Encoding.UTF8.GetBytes(JsonLoginBody);
 
             byte[] responseArray;
             using (WebClient httpRequest = new WebClient())
@@ -379,10 +375,9 @@ namespace Privenex.Advanced.Ratificacion.Services
 
 
             //pasamos a Bytes
-            string Post_Data = JsonLoginBody;
             string contentType = "application/json";
             string method = "POST";
-            byte[] postArray = Encoding.UTF8.GetBytes(Post_Data);
+            byte[] postArray = Encoding.UTF8.GetBytes(JsonLoginBody);
 
             byte[] responseArray;
             using (WebClient httpRequest = new WebClient())
@@ -428,10 +423,9 @@ namespace Privenex.Advanced.Ratificacion.Services
 
 
             //pasamos a Bytes
-            string Post_Data = JsonLoginBody;
             string contentType = "application/json";
             string method = "POST";
-            byte[] postArray = Encoding.UTF8.GetBytes(Post_Data);
+            byte[] postArray = Encoding.UTF8.GetBytes(JsonLoginBody);
 
             byte[] responseArray;
             using (WebClient httpRequest = new WebClient())
@@ -488,10 +482,9 @@ namespace Privenex.Advanced.Ratificacion.Services
             var url = $"{ADUANA_APIADV_URL}/Ratificacion/RemoveSessionByCuit";
 
             //pasamos a Bytes
-            string Post_Data = JsonLoginBody;
             string contentType = "application/json";
             string method = "POST";
-            byte[] postArray = Encoding.UTF8.GetBytes(Post_Data);
+            byte[] postArray = Encoding.UTF8.GetBytes(JsonLoginBody);
 
             byte[] responseArray;
             using (WebClient httpRequest = new WebClient())
@@ -546,10 +539,9 @@ namespace Privenex.Advanced.Ratificacion.Services
 
 
             //pasamos a Bytes
-            string Post_Data = JsonLoginBody;
             string contentType = "application/json";
             string method = "POST";
-            byte[] postArray = Encoding.UTF8.GetBytes(Post_Data);
+            byte[] postArray = Encoding.UTF8.GetBytes(JsonLoginBody);
 
             byte[] responseArray;
             using (WebClient httpRequest = new WebClient())
@@ -601,10 +593,9 @@ namespace Privenex.Advanced.Ratificacion.Services
 
 
             //pasamos a Bytes
-            string Post_Data = JsonLoginBody;
             string contentType = "application/json";
             string method = "POST";
-            byte[] postArray = Encoding.UTF8.GetBytes(Post_Data);
+            byte[] postArray = Encoding.UTF8.GetBytes(JsonLoginBody);
 
             byte[] responseArray;
             using (WebClient httpRequest = new WebClient())
@@ -631,7 +622,7 @@ namespace Privenex.Advanced.Ratificacion.Services
             // its constructor and is not kept.
             if (!canRatificar.CanRatificarResultado.WasSuccessful)
             {
-                var telegram = new TelegramServices(canRatificar.ResultMessage);
+                new TelegramServices(canRatificar.ResultMessage);
 
                 RespCanRatificar.mensaje = "ERROR - " + canRatificar.ResultMessage;
                 return RespCanRatificar;
@@ -687,10 +678,9 @@ namespace Privenex.Advanced.Ratificacion.Services
 
 
                 //pasamos a Bytes
-                string Post_Data = JsonLoginBody;
                 string contentType = "application/json";
                 string method = "POST";
-                byte[] postArray = Encoding.UTF8.GetBytes(Post_Data);
+                byte[] postArray = Encoding.UTF8.GetBytes(JsonLoginBody);
 
                 byte[] responseArray;
                 using (WebClient httpRequest = new WebClient())
@@ -779,10 +769,9 @@ namespace Privenex.Advanced.Ratificacion.Services
 
 
             //pasamos a Bytes
-            string Post_Data = JsonLoginBody;
             string contentType = "application/json";
             string method = "POST";
-            byte[] postArray = Encoding.UTF8.GetBytes(Post_Data);
+            byte[] postArray = Encoding.UTF8.GetBytes(JsonLoginBody);
 
             byte[] responseArray;
             using (WebClient httpRequest = new WebClient())
@@ -836,10 +825,9 @@ namespace Privenex.Advanced.Ratificacion.Services
 
 
             //pasamos a Bytes
-            string Post_Data = JsonLoginBody;
             string contentType = "application/json";
             string method = "POST";
-            byte[] postArray = Encoding.UTF8.GetBytes(Post_Data);
+            byte[] postArray = Encoding.UTF8.GetBytes(JsonLoginBody);
 
             byte[] responseArray;
             using (WebClient httpRequest = new WebClient())
@@ -893,10 +881,9 @@ var url = $"{ADUANA_APIADV_URL}/KitMaria/AutoLoginGetOperadoresComboKit";
 
 
             //pasamos a Bytes
-            string Post_Data = JsonLoginBody;
             string contentType = "application/json";
             string method = "POST";
-            byte[] postArray = Encoding.UTF8.GetBytes(Post_Data);
+            byte[] postArray = Encoding.UTF8.GetBytes(JsonLoginBody);
 
             byte[] responseArray;
             using (WebClient httpRequest = new WebClient())
@@ -959,10 +946,9 @@ var url = $"{ADUANA_APIADV_URL}/KitMaria/AutoLoginGetOperadoresComboKit";
 
 
             //pasamos a Bytes
-            string Post_Data = JsonLoginBody;
             string contentType = "application/json";
             string method = "POST";
-            byte[] postArray = Encoding.UTF8.GetBytes(Post_Data);
+            byte[] postArray = Encoding.UTF8.GetBytes(JsonLoginBody);
 
             byte[] responseArray;
             using (WebClient httpRequest = new WebClient())
@@ -1009,7 +995,7 @@ var url = $"{ADUANA_APIADV_URL}/KitMaria/AutoLoginGetOperadoresComboKit";
 
                 return aduanaList;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 // If the download or parsing fails for any reason, a fixed list of customs offices
                 // is returned instead, so callers never see the error and may get outdated data.
@@ -1042,10 +1028,9 @@ var url = $"{ADUANA_APIADV_URL}/KitMaria/AutoLoginGetOperadoresComboKit";
             //variable a devolver
             string Auth_Token = "";
             //pasamos a Bytes
-            string Post_Data = JsonLoginBody;
             string contentType = "application/json";
             string method = "POST";
-            byte[] postArray = Encoding.UTF8.GetBytes(Post_Data);
+            byte[] postArray = Encoding.UTF8.GetBytes(JsonLoginBody);
 
             var settings = new JsonSerializerSettings
             {
