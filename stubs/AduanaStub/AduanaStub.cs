@@ -82,21 +82,21 @@ namespace Stubs
         {
             if (ruta.StartsWith("/bot") && ruta.EndsWith("/sendMessage"))
             {
-                MensajesTelegram.Add(S(p, "text"));
+                MensajesTelegram.Add(Campo(p, "text"));
                 return (200, new { ok = true });
             }
 
             switch (ruta)
             {
-                case "/mongo/api/Account/Login": return Login(S(p, "UserName"), S(p, "Password"));
+                case "/mongo/api/Account/Login": return Login(Campo(p, "UserName"), Campo(p, "Password"));
                 case "/mongo/api/DatosGenericos/Aduana": return (200, seed["aduanas"]);
                 case "/Login/GetOperadoresComboKit":
-                    var cuenta = Cuenta(S(p, "CuitLogin"));
+                    var cuenta = Cuenta(Campo(p, "CuitLogin"));
                     return cuenta == null ? Kit(404, "Cuenta desconocida", null) : Kit(200, "OK", Operadores(cuenta, "kitmariaregw10") ?? new JObject());
                 case "/Login/KitMariaRegistro":
-                    return Operadores(Cuenta(S(p, "CuitLogin")), "kitmariaregw10")?.ContainsKey(S(p, "CuitDespa")) == true
+                    return Operadores(Cuenta(Campo(p, "CuitLogin")), "kitmariaregw10")?.ContainsKey(Campo(p, "CuitDespa")) == true
                         ? Kit(200, "OK", NuevoToken())
-                        : Kit(403, S(p, "CuitDespa") + " no es operador de " + S(p, "CuitLogin"), null);
+                        : Kit(403, Campo(p, "CuitDespa") + " no es operador de " + Campo(p, "CuitLogin"), null);
             }
 
             if (auth == null || !auth.StartsWith("Bearer ") || !tokens.Contains(auth.Substring(7)))
@@ -106,40 +106,40 @@ namespace Stubs
             {
                 case "/mongo/api/DespachanteImportador/GetDespachantes": return (200, Despachantes(""));
                 case "/mongo/api/DespachanteImportador/GetDespachantesPaginado":
-                    var lista = Despachantes(S(p, "Busqueda"));
-                    int desde = int.Parse(S(p, "Desde")), hasta = int.Parse(S(p, "Hasta"));
+                    var lista = Despachantes(Campo(p, "Busqueda"));
+                    int desde = int.Parse(Campo(p, "Desde")), hasta = int.Parse(Campo(p, "Hasta"));
                     return (200, new { despachantes = lista.Skip(desde - 1).Take(hasta - desde + 1), total = lista.Count });
-                case "/Ratificacion/Login": return LoginAFIP(S(p, "Cuit"), S(p, "Password"));
+                case "/Ratificacion/Login": return LoginAFIP(Campo(p, "Cuit"), Campo(p, "Password"));
                 case "/Ratificacion/GetSessionInfo":
-                    if (!sesiones.TryGetValue(S(p, "Cuit"), out var inicio))
-                        return Parsed("404", "No hay sesion AFIP para " + S(p, "Cuit"), null);
-                    return (200, new { parsedResponse = new { statusCode = "200" }, rawApiResponse = JsonConvert.SerializeObject(new { cuit = S(p, "Cuit"), inicio }) });
+                    if (!sesiones.TryGetValue(Campo(p, "Cuit"), out var inicio))
+                        return Parsed("404", "No hay sesion AFIP para " + Campo(p, "Cuit"), null);
+                    return (200, new { parsedResponse = new { statusCode = "200" }, rawApiResponse = JsonConvert.SerializeObject(new { cuit = Campo(p, "Cuit"), inicio }) });
                 case "/Ratificacion/RemoveSessionByCuit":
-                    return sesiones.Remove(S(p, "CuitLogin")) ? Parsed(200, "Sesion cerrada", null) : Parsed(404, "No hay sesion AFIP para " + S(p, "CuitLogin"), null);
+                    return sesiones.Remove(Campo(p, "CuitLogin")) ? Parsed(200, "Sesion cerrada", null) : Parsed(404, "No hay sesion AFIP para " + Campo(p, "CuitLogin"), null);
                 case "/Ratificacion/GetApp":
-                    if (!sesiones.ContainsKey(S(p, "Cuit")))
-                        return Parsed("401", "No hay sesion AFIP para " + S(p, "Cuit"), null);
-                    return Operadores(Cuenta(S(p, "Cuit")), S(p, "NombreAplicacion")) == null
-                        ? Parsed("404", "La cuenta no tiene el servicio " + S(p, "NombreAplicacion"), null)
+                    if (!sesiones.ContainsKey(Campo(p, "Cuit")))
+                        return Parsed("401", "No hay sesion AFIP para " + Campo(p, "Cuit"), null);
+                    return Operadores(Cuenta(Campo(p, "Cuit")), Campo(p, "NombreAplicacion")) == null
+                        ? Parsed("404", "La cuenta no tiene el servicio " + Campo(p, "NombreAplicacion"), null)
                         : Parsed("200", "OK", null);
                 case "/ConsultaConstacia/getDatos":
-                    var persona = seed["personas"][S(p, "idPersona")];
+                    var persona = seed["personas"][Campo(p, "idPersona")];
                     return (200, new
                     {
                         apellido = persona == null ? null : new JProperty("apellido", persona["apellido"]).ToString(Formatting.None),
                         nombres = persona == null ? null : new JProperty("nombre", persona["nombres"]).ToString(Formatting.None)
                     });
-                case "/Ratificacion/CanRatificarDespacho": return CanRatificar(S(p, "CuitLogin"), S(p, "CuitDespa"));
+                case "/Ratificacion/CanRatificarDespacho": return CanRatificar(Campo(p, "CuitLogin"), Campo(p, "CuitDespa"));
                 case "/Ratificacion/TryRatificarDespacho": return Ratificar(p);
                 case "/KitMaria/AutoLoginKitMariaRegistro": return AutoLoginRegistro(p);
                 case "/KitMaria/AutoLoginKitDelegado":
-                    return Cuenta(S(p, "CuitLogin")) == null
-                        ? Parsed(404, "Cuenta desconocida: " + S(p, "CuitLogin"), null)
-                        : Parsed(200, "OK", new { cuit = S(p, "CuitLogin"), ticket = NuevoToken(), expira = DateTime.Now.AddHours(12).ToString("s") });
+                    return Cuenta(Campo(p, "CuitLogin")) == null
+                        ? Parsed(404, "Cuenta desconocida: " + Campo(p, "CuitLogin"), null)
+                        : Parsed(200, "OK", new { cuit = Campo(p, "CuitLogin"), ticket = NuevoToken(), expira = DateTime.Now.AddHours(12).ToString("s") });
                 case "/KitMaria/AutoLoginGetOperadoresComboKit":
-                    var titular = Cuenta(S(p, "CuitLogin"));
+                    var titular = Cuenta(Campo(p, "CuitLogin"));
                     return titular == null
-                        ? Parsed(404, "Cuenta desconocida: " + S(p, "CuitLogin"), null)
+                        ? Parsed(404, "Cuenta desconocida: " + Campo(p, "CuitLogin"), null)
                         : Parsed(200, "OK", Operadores(titular, Codigo(p)) ?? new JObject());
             }
             return (404, new { message = "No existe " + ruta });
@@ -185,14 +185,14 @@ namespace Stubs
 
         (int, object) Ratificar(JObject p)
         {
-            var despacho = S(p, "Anio") + S(p, "Aduana") + S(p, "TipoDeclaracion") + S(p, "Secuencia") + S(p, "DigitoVerificador");
-            var empresas = Empresas(S(p, "CuitDespa"));
-            if (!sesiones.ContainsKey(S(p, "CuitLogin")))
-                return (200, new { scrapResult = 1, resultMessage = "No hay sesion AFIP para " + S(p, "CuitLogin") });
-            if (!seed["aduanas"].Any(a => (string)a["codigo"] == S(p, "Aduana")))
-                return (200, new { scrapResult = 2, resultMessage = "Aduana inexistente: " + S(p, "Aduana") });
-            if (empresas != null && !empresas.ContainsKey(S(p, "EmpresaCombo")))
-                return (200, new { scrapResult = 3, resultMessage = "Empresa no habilitada: " + S(p, "EmpresaCombo") });
+            var despacho = Campo(p, "Anio") + Campo(p, "Aduana") + Campo(p, "TipoDeclaracion") + Campo(p, "Secuencia") + Campo(p, "DigitoVerificador");
+            var empresas = Empresas(Campo(p, "CuitDespa"));
+            if (!sesiones.ContainsKey(Campo(p, "CuitLogin")))
+                return (200, new { scrapResult = 1, resultMessage = "No hay sesion AFIP para " + Campo(p, "CuitLogin") });
+            if (!seed["aduanas"].Any(a => (string)a["codigo"] == Campo(p, "Aduana")))
+                return (200, new { scrapResult = 2, resultMessage = "Aduana inexistente: " + Campo(p, "Aduana") });
+            if (empresas != null && !empresas.ContainsKey(Campo(p, "EmpresaCombo")))
+                return (200, new { scrapResult = 3, resultMessage = "Empresa no habilitada: " + Campo(p, "EmpresaCombo") });
             if (!ratificados.Add(despacho))
                 return (200, new { scrapResult = 4, resultMessage = "El despacho " + despacho + " ya fue ratificado" });
             return (200, new { scrapResult = 0, resultMessage = "Despacho " + despacho + " ratificado" });
@@ -200,18 +200,19 @@ namespace Stubs
 
         (int, object) AutoLoginRegistro(JObject p)
         {
-            var cuenta = Cuenta(S(p, "CuitLogin"));
+            var cuenta = Cuenta(Campo(p, "CuitLogin"));
             var operadores = Operadores(cuenta, Codigo(p));
             if (operadores == null)
-                return Parsed(404, "La cuenta no tiene el servicio " + S(p, "Servicio"), null);
-            if (!cuenta["roles"].Any(r => (string)r == S(p, "Rol")))
-                return Parsed(403, "La cuenta no tiene el rol " + S(p, "Rol"), null);
-            if (!operadores.ContainsKey(S(p, "CuitDespa")))
-                return Parsed(403, S(p, "CuitDespa") + " no es operador de " + S(p, "CuitLogin"), null);
+                return Parsed(404, "La cuenta no tiene el servicio " + Campo(p, "Servicio"), null);
+            if (!cuenta["roles"].Any(r => (string)r == Campo(p, "Rol")))
+                return Parsed(403, "La cuenta no tiene el rol " + Campo(p, "Rol"), null);
+            if (!operadores.ContainsKey(Campo(p, "CuitDespa")))
+                return Parsed(403, Campo(p, "CuitDespa") + " no es operador de " + Campo(p, "CuitLogin"), null);
             return Parsed(200, "OK", NuevoToken());
         }
 
-        static string S(JObject p, string clave)
+        /// <summary>The value of a request field, by its name in any case; empty when missing.</summary>
+        static string Campo(JObject p, string clave)
         {
             return (string)p.GetValue(clave, StringComparison.OrdinalIgnoreCase) ?? "";
         }
@@ -253,7 +254,7 @@ namespace Stubs
         /// <summary>The code of the service named in the request, such as kitmariaregw10.</summary>
         string Codigo(JObject p)
         {
-            return (string)seed["servicios"][S(p, "Servicio")];
+            return (string)seed["servicios"][Campo(p, "Servicio")];
         }
 
         static JObject Operadores(JObject cuenta, string codigo)
